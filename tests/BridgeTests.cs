@@ -1,10 +1,10 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using CefSharp;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -23,10 +23,10 @@ namespace SelmeNex.DeviceCheck.Tests
         [Fact]
         public async Task FirstCallIsSignalledOnceUnknownResolvesNullAndErrorsReject()
         {
-            Assert.Equal("resolve: null", await Send(_bridge, "ping", "x"));
+            Assert.Equal("resolve: null", await Send("ping", "x"));
             Assert.Contains("ERROR Unhandled message: ping(x)", Output);
 
-            var rejected = await Send(_bridge, "save-results", " ");
+            var rejected = await Send("save-results", " ");
             Assert.StartsWith("reject: Error occured while handling request save-results: ", rejected);
             Assert.Contains($"ERROR {rejected.Substring("reject: ".Length)}", Output);
             Assert.Equal(1, _firstMessages);
@@ -36,13 +36,13 @@ namespace SelmeNex.DeviceCheck.Tests
         public async Task SavedResultsAreAppendedWithTheMeasuredDetailsAndTheLastOneComesBack()
         {
             Assert.Equal("resolve: [{\"school\":null,\"room\":null,\"device\":null,\"isReady\":false}]",
-                await Send(_bridge, "results"));
+                await Send("results"));
             Assert.True(File.Exists(Path.Combine(Parent, "results.csv")));
 
-            var info = JObject.Parse((await Send(_bridge, "system-info")).Substring("resolve: ".Length));
+            var info = JObject.Parse((await Send("system-info")).Substring("resolve: ".Length));
             // No config.json here: the placeholder URL fails.
-            Assert.Equal("resolve: {\"web\":false,\"connections\":{\"passed\":0,\"failed\":1}}", await Send(_bridge, "connection"));
-            Assert.Equal("resolve: null", await Send(_bridge, "save-results",
+            Assert.Equal("resolve: {\"web\":false,\"connections\":{\"passed\":0,\"failed\":1}}", await Send("connection"));
+            Assert.Equal("resolve: null", await Send("save-results",
                 "[{\"school\":\"North\",\"room\":\"R1\",\"device\":\"PC-7\",\"isReady\":true},{\"school\":\"South\",\"room\":\"R2\"}]"));
 
             var screen = Screen.PrimaryScreen.Bounds;
@@ -56,7 +56,7 @@ namespace SelmeNex.DeviceCheck.Tests
                 File.ReadAllLines(Path.Combine(Parent, "results.csv")));
 
             Assert.Equal("resolve: [{\"school\":\"South\",\"room\":\"R2\",\"device\":null,\"isReady\":false}]",
-                await Send(_bridge, "results"));
+                await Send("results"));
         }
 
         [Fact]
@@ -74,8 +74,22 @@ namespace SelmeNex.DeviceCheck.Tests
                 });
                 File.WriteAllText("config.json", $"{{\"web\":\"{url}\",\"connections\":[\"{url}\",\"http://localhost:{FreePort()}/\"]}}");
 
-                Assert.Equal("resolve: {\"web\":true,\"connections\":{\"passed\":1,\"failed\":1}}", await Send(_bridge, "connection"));
+                Assert.Equal("resolve: {\"web\":true,\"connections\":{\"passed\":1,\"failed\":1}}", await Send("connection"));
             }
+        }
+
+        /// <summary>
+        /// Sends one call as the page does and returns "resolve: value" or "reject: value".
+        /// </summary>
+        private async Task<string> Send(string message, string args = "")
+        {
+            var resolve = new Callback("resolve");
+            var reject = new Callback("reject");
+            _bridge.SendMessage(message, args, resolve, reject);
+            var timeout = Task.Delay(TimeSpan.FromSeconds(30));
+            var settled = await Task.WhenAny(resolve.Value.Task, reject.Value.Task, timeout);
+            Assert.NotSame(timeout, settled);
+            return ((Task<string>) settled).Result;
         }
 
         private static int FreePort()
@@ -85,6 +99,29 @@ namespace SelmeNex.DeviceCheck.Tests
             var port = ((IPEndPoint) listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        private class Callback : IJavascriptCallback
+        {
+            private readonly string _name;
+            public readonly TaskCompletionSource<string> Value = new TaskCompletionSource<string>();
+
+            public Callback(string name)
+            {
+                _name = name;
+            }
+
+            public bool CanExecute => true;
+
+            public Task ExecuteAsync(params object[] parms)
+            {
+                Value.TrySetResult($"{_name}: {parms[0] ?? "null"}");
+                return Task.CompletedTask;
+            }
+
+            public void Dispose()
+            {
+            }
         }
     }
 }

@@ -71,17 +71,18 @@ namespace CefSharp.WinForms
                 var call = Call.Match(line);
                 if (!call.Success)
                     throw new FormatException($"Unexpected input: {line}");
+                string name = call.Groups[1].Value, member = call.Groups[2].Value;
                 var args = JArray.Parse($"[{call.Groups[3].Value}]");
-                if (call.Groups[1].Value == "console" && call.Groups[2].Value == "log")
+                if (name == "console" && member == "log")
                 {
                     ConsoleMessage?.Invoke(this, new ConsoleMessageEventArgs(string.Join(" ", args)));
                     return;
                 }
-                if (!JavascriptObjectRepository.Objects.TryGetValue(call.Groups[1].Value, out var target))
-                    throw new MissingMemberException($"{call.Groups[1].Value} is not defined");
+                if (!JavascriptObjectRepository.Objects.TryGetValue(name, out var target))
+                    throw new MissingMemberException($"{name} is not defined");
                 var method = target.GetType().GetMethods().FirstOrDefault(m =>
-                    string.Equals(m.Name, call.Groups[2].Value, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new MissingMemberException($"{call.Groups[1].Value}.{call.Groups[2].Value} is not a function");
+                    string.Equals(m.Name, member, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new MissingMemberException($"{name}.{member} is not a function");
                 var parameters = method.GetParameters().Select((p, i) =>
                     p.ParameterType == typeof(IJavascriptCallback) ? new PrintingCallback(p.Name)
                     : i < args.Count ? args[i].ToObject(p.ParameterType) : null).ToArray();
