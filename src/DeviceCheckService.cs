@@ -188,7 +188,7 @@ namespace SelmeNex.DeviceCheck
 
         private string ToResultFile(Processor processor)
         {
-            return $"{processor.manufacturer} {processor.brand} {processor.speed}GHZ";
+            return $"{processor.manufacturer} {processor.brand} {processor.speed}MHZ";
         }
 
         private string ToResultFile(Software software)

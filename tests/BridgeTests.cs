@@ -49,7 +49,7 @@ namespace SelmeNex.DeviceCheck.Tests
             var processor = info["processor"];
             Assert.False(string.IsNullOrEmpty((string) processor["brand"]));
             var measured = $"{screen.Width} x {screen.Height}px,{Environment.OSVersion.VersionString}," +
-                           $"{processor["manufacturer"]} {processor["brand"]} {processor["speed"]}GHZ," +
+                           $"{processor["manufacturer"]} {processor["brand"]} {processor["speed"]}MHZ," +
                            $"{((long) info["memory"]["total"]).ByteSizeToHumanString()}," +
                            $"{((long) info["storage"]["total"]).ByteSizeToHumanString()},Failed,0 / 1 connected";
             Assert.Equal(new[] {$"North,R1,PC-7,{measured},True", $"South,R2,,{measured},False"},
