@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Management; // /!\ requires Nuget package reference to System.Management
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace SelmeNex.DeviceCheck
@@ -144,21 +145,29 @@ namespace SelmeNex.DeviceCheck
         {
             using (var sw = new StreamWriter(File.Open(file, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
             {
-                sw.WriteLineAsync($"{result.school}," +
-                                  $"{result.room}," +
-                                  $"{result.device}," +
+                sw.WriteLineAsync($"{ToCsvField(result.school)}," +
+                                  $"{ToCsvField(result.room)}," +
+                                  $"{ToCsvField(result.device)}," +
                                   // INFO
                                   $"{ToResultFile(_currentSystemInfo.display)}," +
-                                  $"{ToResultFile(_currentSystemInfo.software)}," +
-                                  $"{ToResultFile(_currentSystemInfo.processor)}," +
-                                  $"{ToResultFile(_currentSystemInfo.memory)}," +
-                                  $"{ToResultFile(_currentSystemInfo.storage)}," +
+                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.software))}," +
+                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.processor))}," +
+                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.memory))}," +
+                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.storage))}," +
                                   // CONNECTION
                                   $"{ToResultFile(_currentConnection.web)}," +
                                   $"{ToResultFile(_currentConnection.connections)}," +
 
                                   $"{result.isReady}");
             }
+        }
+
+        /// <summary>
+        /// Quotes a field holding a comma, quote or line break, doubling its quotes.
+        /// </summary>
+        private static string ToCsvField(string value)
+        {
+            return value != null && value.IndexOfAny(new[] {',', '"', '\r', '\n'}) >= 0 ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
         }
 
         /// <summary>
@@ -260,7 +269,8 @@ namespace SelmeNex.DeviceCheck
             if (csvLast == null)
                 return new SaveResult();
 
-            var firstFew = csvLast.Split(new [] {','}).Take(4).ToArray();
+            var firstFew = Regex.Matches(csvLast, "(?<=^|,)(?:\"((?:[^\"]|\"\")*)\"|[^,]*)").Cast<Match>().Take(4)
+                .Select(m => m.Groups[1].Success ? m.Groups[1].Value.Replace("\"\"", "\"") : m.Value).ToArray();
             return new SaveResult
             {
                 school = firstFew[0],
