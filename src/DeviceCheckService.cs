@@ -145,29 +145,21 @@ namespace SelmeNex.DeviceCheck
         {
             using (var sw = new StreamWriter(File.Open(file, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
             {
-                sw.WriteLineAsync($"{ToCsvField(result.school)}," +
-                                  $"{ToCsvField(result.room)}," +
-                                  $"{ToCsvField(result.device)}," +
+                sw.WriteLineAsync($"{result.school?.ToCsv()}," +
+                                  $"{result.room?.ToCsv()}," +
+                                  $"{result.device?.ToCsv()}," +
                                   // INFO
                                   $"{ToResultFile(_currentSystemInfo.display)}," +
-                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.software))}," +
-                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.processor))}," +
-                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.memory))}," +
-                                  $"{ToCsvField(ToResultFile(_currentSystemInfo.storage))}," +
+                                  $"{ToResultFile(_currentSystemInfo.software).ToCsv()}," +
+                                  $"{ToResultFile(_currentSystemInfo.processor).ToCsv()}," +
+                                  $"{ToResultFile(_currentSystemInfo.memory).ToCsv()}," +
+                                  $"{ToResultFile(_currentSystemInfo.storage).ToCsv()}," +
                                   // CONNECTION
                                   $"{ToResultFile(_currentConnection.web)}," +
                                   $"{ToResultFile(_currentConnection.connections)}," +
 
                                   $"{result.isReady}");
             }
-        }
-
-        /// <summary>
-        /// Quotes a field holding a comma, quote or line break, doubling its quotes.
-        /// </summary>
-        private static string ToCsvField(string value)
-        {
-            return value != null && value.IndexOfAny(new[] {',', '"', '\r', '\n'}) >= 0 ? $"\"{value.Replace("\"", "\"\"")}\"" : value;
         }
 
         /// <summary>
