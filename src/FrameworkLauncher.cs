@@ -20,7 +20,7 @@ namespace SelmeNex.DeviceCheck
         /// </summary>
         public static IntPtr Run()
         {
-            var installer = DeviceChecker;
+            var installer = FrameworkInstaller;
             if (installer == null)
             {
                 MessageBox.Show("SelmeNex Check not found", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -28,20 +28,19 @@ namespace SelmeNex.DeviceCheck
             }
             // With shell execute, the default here, the bare file name is looked up in
             // WorkingDirectory.
-            var browser = Process.Start(new ProcessStartInfo
+            var installerProcess = Process.Start(new ProcessStartInfo
             {
                 FileName = Path.GetFileName(installer),
                 WorkingDirectory = Path.GetDirectoryName(installer)
             });
-            return browser.MainWindowHandle;
+            return installerProcess.MainWindowHandle;
         }
 
         /// <summary>
         /// First executable in the folder whose name contains "framework", or null. The folder is
         /// created first so enumeration never fails on a missing folder.
         /// </summary>
-        public static string
-            DeviceChecker
+        public static string FrameworkInstaller
         {
             get
             {

@@ -66,10 +66,10 @@ namespace SelmeNex.DeviceCheck.Tests
         [Fact]
         public void InstallerIsTheFirstFrameworkExecutableInTheParentFolder()
         {
-            Assert.Null(FrameworkLauncher.DeviceChecker);
+            Assert.Null(FrameworkLauncher.FrameworkInstaller);
             File.WriteAllText(Path.Combine(Parent, "framework.txt"), "");
             File.WriteAllText(Path.Combine(Parent, "setup-framework-4.exe"), "");
-            Assert.Equal("setup-framework-4.exe", Path.GetFileName(FrameworkLauncher.DeviceChecker));
+            Assert.Equal("setup-framework-4.exe", Path.GetFileName(FrameworkLauncher.FrameworkInstaller));
         }
     }
 }
