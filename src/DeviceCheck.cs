@@ -32,7 +32,7 @@ namespace SelmeNex.DeviceCheck
         /// Any exception while creating the browser shows the install alert instead; the progress
         /// bar is stopped either way.
         /// </summary>
-        private void fDC_Load(object sender, EventArgs e)
+        private void DeviceCheck_Load(object sender, EventArgs e)
         {
             try
             {
@@ -162,7 +162,7 @@ namespace SelmeNex.DeviceCheck
             Name = "DeviceCheck";
             Text = "SelmeNex Check";
             FormClosing += DeviceCheck_FormClosing;
-            Load += fDC_Load;
+            Load += DeviceCheck_Load;
             ResumeLayout(false);
         }
     }
