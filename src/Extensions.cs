@@ -13,15 +13,14 @@ namespace SelmeNex.DeviceCheck
             string[] SizeSuffixes = {"B", "kB", "MB", "GB", "TB"};
             int iMag = 0;
             double aSize = size;
-            var mobile = useBase1000 ? 1000 : 1024;
-            while (aSize >= mobile && iMag + 1 < SizeSuffixes.Length)
+            var unit = useBase1000 ? 1000 : 1024;
+            while (aSize >= unit && iMag + 1 < SizeSuffixes.Length)
             {
                 iMag++;
-                aSize /= mobile;
+                aSize /= unit;
             }
 
-            var result = string.Format("{0:0.##} {1}", aSize, SizeSuffixes[iMag]);
-            return result;
+            return string.Format("{0:0.##} {1}", aSize, SizeSuffixes[iMag]);
         }
 
         /// <summary>
