@@ -56,7 +56,7 @@ namespace SelmeNex.DeviceCheck
             var os = Environment.OSVersion;
             res.software = new Software
             {
-                name = Environment.OSVersion.VersionString,
+                name = os.VersionString,
                 build = os.Version.ToString(),
                 platform = os.Platform == PlatformID.Win32NT || os.Platform == PlatformID.Win32Windows ? "win32" : os.Platform.ToString(),
                 servicePack = os.ServicePack
@@ -67,7 +67,7 @@ namespace SelmeNex.DeviceCheck
                     brand = $"{mo["Name"]}",
                     manufacturer = $"{mo["Manufacturer"]}",
                     speed = $"{mo["MaxClockSpeed"]}",
-                }) ?? default(Processor);
+                });
 
             // long? lets a failed or empty query come back as null, so the process's private
             // memory is used instead of 0.
@@ -133,7 +133,7 @@ namespace SelmeNex.DeviceCheck
         /// </summary>
         public void Exit()
         {
-            System.Diagnostics.Process.GetCurrentProcess().Kill();
+            Process.GetCurrentProcess().Kill();
         }
 
         /// <summary>
@@ -165,13 +165,13 @@ namespace SelmeNex.DeviceCheck
         /// <summary>
         /// E.g. 3 passed and 1 failed gives "3 / 4 connected".
         /// </summary>
-        private string ToResultFile(Connections currentConnectionWeb)
+        private string ToResultFile(Connections connections)
         {
-            return $"{currentConnectionWeb.passed} / {currentConnectionWeb.failed + currentConnectionWeb.passed} connected";
+            return $"{connections.passed} / {connections.failed + connections.passed} connected";
         }
-        private string ToResultFile(bool currentConnectionWeb)
+        private string ToResultFile(bool web)
         {
-            return currentConnectionWeb ? "Success" : "Failed";
+            return web ? "Success" : "Failed";
         }
 
         /// <summary>
