@@ -69,7 +69,7 @@ namespace SelmeNex.DeviceCheck
         /// </summary>
         public Task<object> HandleMessage(string message, string args)
         {
-            return Task<object>.Run((Func<object>) (() =>
+            return Task.Run<object>(() =>
             {
                 switch (message)
                 {
@@ -93,7 +93,7 @@ namespace SelmeNex.DeviceCheck
                         break;
                 }
                 return null;
-            }));
+            });
         }
     }
 }
